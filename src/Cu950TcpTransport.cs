@@ -1,0 +1,320 @@
+using System;
+using System.Net.Sockets;
+using System.Collections.Generic;
+using System.Text;
+
+namespace ASM970.Lib.Cu950
+{
+    /// <summary>
+    /// CU950とのTCP通信を管理します。
+    /// </summary>
+    internal class Cu950TcpTransport : IDisposable
+    {
+        #region フィールド
+        #region 定数
+        /// <summary>
+        /// CU950の読取器で使用する文字コードを定義しています。
+        /// </summary>
+        public const char STX = '\x0002';
+
+        /// <summary>
+        /// CU950の読取器で使用する文字コードを定義しています。
+        /// </summary>
+        public const char ETX = '\x0003';
+        #endregion
+
+        #region TCPオブジェクト
+        /// <summary>
+        /// TCP接続の待ち受け
+        /// </summary>
+        private TcpListener _listener;
+
+        /// <summary>
+        /// 接続中のTCPクライアント
+        /// </summary>
+        private TcpClient _tcp;
+        #endregion
+        #endregion
+
+        #region 公開要素
+        #region StartListener
+        /// <summary>
+        /// 待ち受けを開始します。
+        /// </summary>
+        /// <param name="port">TcpListenerのポート番号</param>
+        /// <returns>成功したらListenStart</returns>
+        public TcpListenerStatus StartListener(int port)
+        {
+            // An existing listener is reported as Listen, so a second start leaves the current
+            // socket untouched.
+            if (_listener != null)
+            {
+                return TcpListenerStatus.Listen;
+            }
+
+            try
+            {
+                _listener = new TcpListener(System.Net.IPAddress.Any, port);
+                // The backlog is 1, so only one panel connection waits in the queue at a time.
+                _listener.Start(1);
+                return TcpListenerStatus.ListenStart;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                _listener = null;
+                return TcpListenerStatus.PortNumberError;
+            }
+            catch (SocketException)
+            {
+                _listener = null;
+                return TcpListenerStatus.PortRepeatError;
+            }
+        }
+        #endregion
+
+        #region StopListener
+        /// <summary>
+        /// 待ち受けを止めます。
+        /// </summary>
+        public bool StopListener()
+        {
+            if (_listener == null)
+            {
+                return false;
+            }
+
+            // The client is closed before the listener is stopped so that no connected socket is
+            // left behind.
+            CloseTcpClient();
+
+            try
+            {
+                _listener.Stop();
+                _listener = null;
+                return true;
+            }
+            catch (SocketException)
+            {
+                // The listener reference is cleared even when Stop fails, so a later start creates
+                // a fresh listener.
+                _listener = null;
+                return false;
+            }
+        }
+        #endregion
+
+        #region CloseTcpClient
+        /// <summary>
+        /// TcpClientを削除します。
+        /// </summary>
+        public void CloseTcpClient()
+        {
+            if (_tcp != null)
+            {
+                _tcp.Close();
+                _tcp = null;
+            }
+        }
+        #endregion
+
+        #region CheckConnection
+        /// <summary>
+        /// 接続状態を取得します。
+        /// </summary>
+        /// <returns>接続状態</returns>
+        public TcpListenerStatus CheckConnection()
+        {
+            if (_listener == null)
+            {
+                return TcpListenerStatus.Closed;
+            }
+
+            // 接続されていない
+            if (_tcp == null)
+            {
+                // Pending is checked so that AcceptTcpClient never blocks the 10 ms timer thread.
+                if (_listener.Pending())
+                {
+                    // 別のTcpClientが残っていたら解体する
+                    CloseTcpClient();
+
+                    _tcp = _listener.AcceptTcpClient();
+                    // Setting ReceiveBufferSize to 128 keeps the socket's receive buffer small.
+                    _tcp.ReceiveBufferSize = 128;
+                    return TcpListenerStatus.EstablishedStart;
+                }
+                else
+                {
+                    return TcpListenerStatus.Listen;
+                }
+            }
+
+            // 接続されている
+            return TcpListenerStatus.Established;
+        }
+        #endregion
+
+        #region Read
+        /// <summary>
+        /// 受信データを読み込みます。読み込めるデータが無かった場合は、
+        /// 空の文字列を返します
+        /// </summary>
+        /// <returns>受け取った文字列</returns>
+        public string Read()
+        {
+            if (_listener == null)
+            {
+                return string.Empty;
+            }
+            else if (_tcp == null)
+            {
+                return string.Empty;
+            }
+
+            try
+            {
+                // 受信用ネットワークストリームを取得する
+                NetworkStream ns = _tcp.GetStream();
+
+                // 受信したバイトのバイナリデータ格納用リスト
+                List<byte> buff = new List<byte>();
+
+                int result;     // ストリーム読み込み結果
+
+                bool stxflag = false;   // STXが現れたらtrue
+
+                // 受信データがある場合、受信データを読み込む
+                while (ns.DataAvailable == true)
+                {
+                    result = ns.ReadByte();   // ストリームを読み込む
+
+                    switch (result)
+                    {
+                        // A new STX discards any partial frame, so a frame never contains bytes
+                        // from an earlier, unfinished frame.
+                        case STX:
+                            stxflag = true;
+                            buff.Clear();
+                            break;
+
+                        case ETX:
+                            // An ETX without a preceding STX is ignored, as are stray bytes
+                            // between frames.
+                            if (stxflag)
+                            {
+                                // 結果を配列に変換し
+                                byte[] byteResult = new byte[buff.Count];
+                                for (int i = 0; i < buff.Count; i++)
+                                {
+                                    byteResult[i] = buff[i];
+                                }
+
+                                // エンコーディングを行って文字列に変換して渡す
+                                Encoding enc = Encoding.ASCII;
+                                string strResult = enc.GetString(byteResult);
+                                return strResult;
+                            }
+                            break;
+
+                        default:
+                            if (stxflag)
+                            {
+                                // 読み込んだバイトをbyte型にキャストして、
+                                // バイナリデータ格納用リストに入れる
+                                buff.Add((byte)result);
+                            }
+                            break;
+                    }
+                }
+
+                // 空の文字列を返す
+                return string.Empty;
+            }
+            catch (ObjectDisposedException)
+            {
+                CloseTcpClient();
+                return string.Empty;
+            }
+        }
+        #endregion
+
+        #region Write
+        /// <summary>
+        /// 送信データを書き出します。
+        /// データの文字判定は行いません。
+        /// </summary>
+        /// <param name="data">送信データ</param>
+        /// <returns>正常に書き出したらtrue</returns>
+        public bool Write(string data)
+        {
+            if (_listener == null)
+            {
+                return false;
+            }
+            else if (_tcp == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                // 送信用ネットワークストリームを取得する
+                NetworkStream ns = _tcp.GetStream();
+                // The writer is not disposed because disposing it would also close the network
+                // stream.
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(ns, Encoding.ASCII);
+                sw.Write(data);
+                sw.Flush();
+
+                return true;
+            }
+            catch (ObjectDisposedException)
+            {
+                CloseTcpClient();
+                return false;
+            }
+        }
+        #endregion
+
+        #region Dispose
+        /// <summary>
+        /// 管理リソース/アンマネージリソースを開放します。
+        /// </summary>
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// 管理リソース/アンマネージリソースを開放します。
+        /// </summary>
+        /// <param name="disposing">Falseの場合はファイナライザ内の実行です。</param>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                if (_tcp != null)
+                {
+                    _tcp.Close();
+                    _tcp = null;
+                }
+                if (_listener != null)
+                {
+                    _listener.Stop();
+                    _listener = null;
+                }
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// CU950の画面表示内容を最新の状態にするようにTCPクラスに要求します。<br/>
+        /// 実際の処理は特にありません。
+        /// </summary>
+        public void Display()
+        {
+        }
+        #endregion
+    }
+}
