@@ -492,11 +492,11 @@ namespace ASM970.Lib.Cu950
         private void ReadTimerElapsed(object sender, ElapsedEventArgs e)
         {
             // 10msec周期ハンドラでは毎度変更されてしまうので
-            // 最初に一回だけ変更するようにします。
-            if (Thread.CurrentThread.Name == null)
+            // THREAD_NAMEでない時は毎回変更するようにします。
+            if (Thread.CurrentThread.Name != THREAD_NAME)
             {
-                // A pool thread keeps its name once it is set, so the name is only assigned when
-                // it is still null.
+                // A pool thread comes named and gets its name back after each callback, so the
+                // name is assigned whenever it is not THREAD_NAME.
                 Thread.CurrentThread.Name = THREAD_NAME;
             }
 
