@@ -24,6 +24,9 @@ namespace ASM970.Lib.Cu950.Tests
 
         public Cu950ControllerTests()
         {
+            // The tests block pool threads while they wait, and the library's 10 ms timer runs on
+            // the pool: enough threads keep its ticks on time.
+            ThreadPool.SetMinThreads(8, 8);
             _controller.KeyDownEX += (s, e) => _events.Add($"Down {e.Code} {e.Number} {e.Thread}");
             _controller.KeyUpEX += (s, e) => _events.Add($"Up {e.Code} {e.Number} {e.Thread}");
             _controller.KeyPressEX += (s, e) => _events.Add($"Press {e.Code} {e.Number} {e.Thread}");
