@@ -282,6 +282,7 @@ namespace ASM970.Lib.Cu950
         #endregion
 
         #region private メソッド
+        #region Record
         /// <summary>
         /// Records a key code with its type and the time now.
         /// </summary>
@@ -292,7 +293,9 @@ namespace ASM970.Lib.Cu950
             _keyTypes[code] = type;
             _keyTimes[code] = DateTime.Now;
         }
+        #endregion
 
+        #region AddElapsed
         /// <summary>
         /// Adds the key codes of a type recorded interval ms or more ago; none when interval is 0.
         /// </summary>
@@ -315,7 +318,9 @@ namespace ASM970.Lib.Cu950
                 }
             }
         }
+        #endregion
 
+        #region KeepJogShuttle
         /// <summary>
         /// Records the jog step and the shuttle position of a "C" frame, read by its length as
         /// Cu950Controller.ParseJogShuttle reads it: 2 a jog step, 3 a shuttle position, 4 both.
@@ -367,6 +372,7 @@ namespace ASM970.Lib.Cu950
             // A frame with both a jog step and a shuttle position always passes.
             return pass || (message.Length == 4);
         }
+        #endregion
         #endregion
     }
 }
