@@ -682,10 +682,11 @@ namespace ASM970.Lib.Cu950
 
         private void CallEventKeyUp(Cu950Function code, int number)
         {
+            // The held flag is cleared even with no handler, so the repeat ends on release.
+            _keydown = false;
             if (KeyUpEX != null)
             {
                 Cu950KeyEventArgs ee = new Cu950KeyEventArgs(code, number);
-                _keydown = false;
                 KeyUpEX(this, ee);
             }
         }

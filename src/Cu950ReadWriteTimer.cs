@@ -415,7 +415,7 @@ namespace ASM970.Lib.Cu950
             lock (_lockObject)
             {
                 // The lock stops a tick from running while the transport and timer are being torn
-                // down; the tick checks _readTimer for null before re-arming.
+                // down; a tick already queued finds the stop flag set and returns.
                 Dispose(true);
                 GC.SuppressFinalize(this);
             }
@@ -429,6 +429,7 @@ namespace ASM970.Lib.Cu950
         {
             if (disposing)
             {
+                _stopFlag = true;
                 if (_tcpTransport != null)
                 {
                     _tcpTransport.Dispose();
@@ -557,10 +558,11 @@ namespace ASM970.Lib.Cu950
 
             switch (ret)
             {
-                // This is the first tick of a new client. Key state is reset, the panel gets the
-                // title, an empty number field and the LEDs turned off, and both link-code
-                // deadlines start.
+                // This is the first tick of a new client. Keys still held from a panel that
+                // dropped are released, key state is reset, the panel gets the title, an empty
+                // number field and the LEDs turned off, and both link-code deadlines start.
                 case TcpListenerStatus.EstablishedStart:
+                    ReleaseKeepKey(KeyType.NoAppointment);
                     InitializeFields();
                     DisplayTitle();
                     DisplayNumber();

@@ -34,6 +34,19 @@ namespace ASM970.Lib.Cu950
         /// </summary>
         private TcpClient _tcp;
         #endregion
+
+        #region 受信中のフレーム
+        /// <summary>
+        /// 受信したバイトのバイナリデータ格納用リスト。
+        /// フレームが複数回の受信に分かれても、ETXまで持ち越します。
+        /// </summary>
+        private List<byte> _buff = new List<byte>();
+
+        /// <summary>
+        /// STXが現れたらtrue
+        /// </summary>
+        private bool _stxflag = false;
+        #endregion
         #endregion
 
         #region 公開要素
@@ -114,6 +127,8 @@ namespace ASM970.Lib.Cu950
                 _tcp.Close();
                 _tcp = null;
             }
+            // A partial frame of the closed client is not carried over to the next one.
+            _stxflag = false;
         }
         #endregion
 
@@ -149,6 +164,14 @@ namespace ASM970.Lib.Cu950
                 }
             }
 
+            // A peer that has closed or reset the connection is readable with nothing to read. Its
+            // client is dropped, and the next tick accepts a new panel.
+            if (_tcp.Client.Poll(0, SelectMode.SelectRead) && _tcp.Available == 0)
+            {
+                CloseTcpClient();
+                return TcpListenerStatus.Listen;
+            }
+
             // 接続されている
             return TcpListenerStatus.Established;
         }
@@ -176,12 +199,7 @@ namespace ASM970.Lib.Cu950
                 // 受信用ネットワークストリームを取得する
                 NetworkStream ns = _tcp.GetStream();
 
-                // 受信したバイトのバイナリデータ格納用リスト
-                List<byte> buff = new List<byte>();
-
                 int result;     // ストリーム読み込み結果
-
-                bool stxflag = false;   // STXが現れたらtrue
 
                 // 受信データがある場合、受信データを読み込む
                 while (ns.DataAvailable == true)
@@ -193,20 +211,22 @@ namespace ASM970.Lib.Cu950
                         // A new STX discards any partial frame, so a frame never contains bytes
                         // from an earlier, unfinished frame.
                         case STX:
-                            stxflag = true;
-                            buff.Clear();
+                            _stxflag = true;
+                            _buff.Clear();
                             break;
 
                         case ETX:
                             // An ETX without a preceding STX is ignored, as are stray bytes
                             // between frames.
-                            if (stxflag)
+                            if (_stxflag)
                             {
+                                _stxflag = false;
+
                                 // 結果を配列に変換し
-                                byte[] byteResult = new byte[buff.Count];
-                                for (int i = 0; i < buff.Count; i++)
+                                byte[] byteResult = new byte[_buff.Count];
+                                for (int i = 0; i < _buff.Count; i++)
                                 {
-                                    byteResult[i] = buff[i];
+                                    byteResult[i] = _buff[i];
                                 }
 
                                 // エンコーディングを行って文字列に変換して渡す
@@ -217,21 +237,28 @@ namespace ASM970.Lib.Cu950
                             break;
 
                         default:
-                            if (stxflag)
+                            if (_stxflag)
                             {
                                 // 読み込んだバイトをbyte型にキャストして、
                                 // バイナリデータ格納用リストに入れる
-                                buff.Add((byte)result);
+                                _buff.Add((byte)result);
                             }
                             break;
                     }
                 }
 
+                // A frame without its ETX yet stays in _buff for the next call.
                 // 空の文字列を返す
                 return string.Empty;
             }
             catch (ObjectDisposedException)
             {
+                CloseTcpClient();
+                return string.Empty;
+            }
+            catch (System.IO.IOException)
+            {
+                // The peer reset the connection: its client is dropped.
                 CloseTcpClient();
                 return string.Empty;
             }
@@ -270,6 +297,12 @@ namespace ASM970.Lib.Cu950
             }
             catch (ObjectDisposedException)
             {
+                CloseTcpClient();
+                return false;
+            }
+            catch (System.IO.IOException)
+            {
+                // The peer reset the connection: its client is dropped.
                 CloseTcpClient();
                 return false;
             }

@@ -11,7 +11,7 @@ exec 3<>"/dev/tcp/$host/$port" || exit 1
 ( while IFS= read -r -d $'\003' frame <&3; do printf '%s\n' "${frame##*$'\002'}"; done
   echo "connection closed" >&2; kill $$ ) &
 reader=$!
-( while :; do printf '\002@CU650\003' >&3; sleep 5; done ) &
+( while :; do printf '\002@CU650\003' >&3; sleep 5 3>&-; done ) &
 link=$!
 trap 'kill $reader $link 2>/dev/null' EXIT
 trap 'exit 0' TERM INT

@@ -20,6 +20,7 @@ namespace ASM970.Lib.Cu950.Tests
 
         private readonly Cu950Controller _controller = new Cu950Controller();
         private readonly BlockingCollection<string> _events = new BlockingCollection<string>();
+        private readonly EventHandler<Cu950KeyEventArgs> _keyUp;
         private Panel _panel;
 
         public Cu950ControllerTests()
@@ -28,7 +29,8 @@ namespace ASM970.Lib.Cu950.Tests
             // the pool: enough threads keep its ticks on time.
             ThreadPool.SetMinThreads(8, 8);
             _controller.KeyDownEX += (s, e) => _events.Add($"Down {e.Code} {e.Number} {e.Thread}");
-            _controller.KeyUpEX += (s, e) => _events.Add($"Up {e.Code} {e.Number} {e.Thread}");
+            _keyUp = (s, e) => _events.Add($"Up {e.Code} {e.Number} {e.Thread}");
+            _controller.KeyUpEX += _keyUp;
             _controller.KeyPressEX += (s, e) => _events.Add($"Press {e.Code} {e.Number} {e.Thread}");
             _controller.JoystickMove += (s, e) => _events.Add($"Move {e.Pan} {e.Tilt} {e.Zoom} {e.Direct} {e.Thread}");
             _controller.Error += (s, e) => _events.Add($"Error {e.Error} {e.Thread}");
@@ -91,6 +93,14 @@ namespace ASM970.Lib.Cu950.Tests
             Assert.StartsWith("a", _panel.NextFrame());
             Assert.Equal(Blank, _panel.NextFrame());
             Assert.Equal(LedsOff, _panel.NextFrame());
+
+            // A panel that drops is let go at once: its held key is released when the next connects.
+            _panel.Send("Ap+");
+            Assert.Equal("Down IrisClose 0 Inside", Next());
+            _panel.Dispose();
+            _panel = new Panel();
+            Assert.Equal("Up IrisClose 0 Inside", Next());
+            _panel.WaitFor(LedsOff);
         }
 
         [Fact]
@@ -104,6 +114,12 @@ namespace ASM970.Lib.Cu950.Tests
             _panel.Send("AM-", "AK+");
             Assert.Equal("Press Play 0 Inside", Next());
             AssertNothingFrom("AK-", "AD-");
+
+            // A frame split over two segments.
+            _panel.SendRaw("\u0002A");
+            Thread.Sleep(100);
+            _panel.SendRaw("D+\u0003");
+            Assert.Equal("Press PresetCall 0 Inside", Next());
         }
 
         [Fact]
@@ -116,6 +132,13 @@ namespace ASM970.Lib.Cu950.Tests
             Assert.Equal("Down IrisClose 0 Inside", Next());
             _panel.Send("Ap-");
             Assert.Equal("Up IrisClose 0 Inside", Next());
+            AssertNothingFrom("@CU650");
+
+            // With no KeyUpEX handler the release still ends the repeat.
+            _controller.KeyUpEX -= _keyUp;
+            _panel.Send("Ap+");
+            Assert.Equal("Down IrisClose 0 Inside", Next());
+            _panel.Send("Ap-");
             AssertNothingFrom("@CU650");
         }
 
@@ -165,6 +188,12 @@ namespace ASM970.Lib.Cu950.Tests
 
             _panel.Send("AI-", "AI+");
             _panel.WaitFor(LedsOff);
+
+            // Stop with the hold on, after the panel has reset the connection.
+            _panel.Send("AI+");
+            _panel.WaitFor(LedsHold);
+            _panel.Reset();
+            Assert.True(_controller.Stop());
         }
 
         [Fact]
@@ -290,7 +319,12 @@ namespace ASM970.Lib.Cu950.Tests
                 {
                     sb.Append('\x02').Append(frame).Append('\x03');
                 }
-                byte[] data = Encoding.ASCII.GetBytes(sb.ToString());
+                SendRaw(sb.ToString());
+            }
+
+            public void SendRaw(string text)
+            {
+                byte[] data = Encoding.ASCII.GetBytes(text);
                 _client.GetStream().Write(data, 0, data.Length);
             }
 
@@ -318,6 +352,13 @@ namespace ASM970.Lib.Cu950.Tests
 
             public void Dispose()
             {
+                _client.Close();
+            }
+
+            /// <summary>Closes with a reset instead of an orderly close.</summary>
+            public void Reset()
+            {
+                _client.LingerState = new LingerOption(true, 0);
                 _client.Close();
             }
 
