@@ -67,7 +67,7 @@ namespace ASM970.Lib.Cu950
         /// </summary>
         public bool Start()
         {	
-        	if(string.Compare(Thread.CurrentThread.Name, "CU950ReadTimerThread") == 0)
+        	if(string.Compare(Thread.CurrentThread.Name, Cu950ReadWriteTimer.THREAD_NAME) == 0)
             {
             	return false;
             }
@@ -86,7 +86,7 @@ namespace ASM970.Lib.Cu950
 
         public bool Stop()
         {
-            if(string.Compare(Thread.CurrentThread.Name, "CU950ReadTimerThread") == 0)
+            if(string.Compare(Thread.CurrentThread.Name, Cu950ReadWriteTimer.THREAD_NAME) == 0)
             {
             	return false;
             }
@@ -102,7 +102,7 @@ namespace ASM970.Lib.Cu950
 
         public void Clear()
         {
-            if(string.Compare(Thread.CurrentThread.Name, "CU950ReadTimerThread") == 0)
+            if(string.Compare(Thread.CurrentThread.Name, Cu950ReadWriteTimer.THREAD_NAME) == 0)
             {
             	return;
             }
@@ -761,7 +761,7 @@ namespace ASM970.Lib.Cu950
         {
             _err = err;
             
-            if (string.Compare(System.Threading.Thread.CurrentThread.Name, "CU950ReadTimerThread") == 0)
+            if (string.Compare(System.Threading.Thread.CurrentThread.Name, Cu950ReadWriteTimer.THREAD_NAME) == 0)
             {
                 _thread = ThreadStatus.Inside;
             }
@@ -797,7 +797,7 @@ namespace ASM970.Lib.Cu950
             _code = code;
             _number = number;
             
-            if (string.Compare(System.Threading.Thread.CurrentThread.Name, "CU950ReadTimerThread") == 0)
+            if (string.Compare(System.Threading.Thread.CurrentThread.Name, Cu950ReadWriteTimer.THREAD_NAME) == 0)
             {
                 _thread = ThreadStatus.Inside;
             }
@@ -847,7 +847,7 @@ namespace ASM970.Lib.Cu950
             _zoom = zoom;
             _direct = direct;
             
-            if (string.Compare(System.Threading.Thread.CurrentThread.Name, "CU950ReadTimerThread") == 0)
+            if (string.Compare(System.Threading.Thread.CurrentThread.Name, Cu950ReadWriteTimer.THREAD_NAME) == 0)
             {
                 _thread = ThreadStatus.Inside;
             }
