@@ -40,7 +40,7 @@ namespace ASM970.Lib.Cu950
         /// 接続コード(CU650)が180秒間来ない場合、
         /// 接続要求タイムアウトエラーを送信する。
         /// </summary>
-        private const int CONNECT_TIMEOUT2 = 180 * 1000;
+        private const int CONNECT_ERROR_TIMEOUT = 180 * 1000;
 
         /// <summary>
         /// 数値入力するキーの入力状態が20秒以上タイムアウトになった場合、
@@ -95,7 +95,7 @@ namespace ASM970.Lib.Cu950
         /// <summary>
         /// 接続コードを受け取れなかった時間です。接続待ちのタイムアウトのために使います。
         /// </summary>
-        private DateTime _linkCodeTimeout2 = DateTime.MaxValue;
+        private DateTime _linkCodeErrorTimeout = DateTime.MaxValue;
 
         /// <summary>
         /// 数値入力するキーの入力状態がタイムアウトになった時間です。
@@ -458,19 +458,19 @@ namespace ASM970.Lib.Cu950
         {
             // MaxValue means no deadline is set, because DateTime.Now is never at or past it.
             _linkCodeTimeout = DateTime.MaxValue;
-            _linkCodeTimeout2 = DateTime.MaxValue;
+            _linkCodeErrorTimeout = DateTime.MaxValue;
             _numericKeyTimeout = DateTime.MaxValue;
             _inputNumber = -1;
             _key.Clear();
         }
         #endregion
 
-        #region InitializeFields2
+        #region InitializeFieldsExceptErrorTimeout
         /// <summary>
-        /// 各フィールドを初期化します。だが、LinkCodeTimeout2は初期化しません。
+        /// 各フィールドを初期化します。だが、_linkCodeErrorTimeoutは初期化しません。
         /// CU650通信タイムアウト時に呼ばれます。
         /// </summary>
-        private void InitializeFields2()
+        private void InitializeFieldsExceptErrorTimeout()
         {
             // The 180-second deadline is kept so repeated 10-second drops still end in a
             // connect-timeout error if the link code never arrives.
@@ -568,7 +568,7 @@ namespace ASM970.Lib.Cu950
                     DisplayNumber();
                     DisplayLed("0");
                     _linkCodeTimeout = DateTime.Now.AddMilliseconds(CONNECT_TIMEOUT);
-                    _linkCodeTimeout2 = DateTime.Now.AddMilliseconds(CONNECT_TIMEOUT2);
+                    _linkCodeErrorTimeout = DateTime.Now.AddMilliseconds(CONNECT_ERROR_TIMEOUT);
                     return true;
 
                 case TcpListenerStatus.Established:
@@ -652,7 +652,7 @@ namespace ASM970.Lib.Cu950
                     {
                         DisplayNumber();
                         _linkCodeTimeout = DateTime.Now.AddMilliseconds(CONNECT_TIMEOUT);
-                        _linkCodeTimeout2 = DateTime.Now.AddMilliseconds(CONNECT_TIMEOUT2);
+                        _linkCodeErrorTimeout = DateTime.Now.AddMilliseconds(CONNECT_ERROR_TIMEOUT);
                     }
 
                     // This is raised without a null check, so it throws if nothing has subscribed;
@@ -854,12 +854,12 @@ namespace ASM970.Lib.Cu950
             {
                 _tcpTransport.CloseTcpClient();
                 ReleaseKeepKey(KeyType.NoAppointment);
-                InitializeFields2();
+                InitializeFieldsExceptErrorTimeout();
             }
 
             // After 180 seconds the error is reported; this is the only place where
             // ConnectTimeoutError is raised.
-            if (DateTime.Now >= _linkCodeTimeout2)
+            if (DateTime.Now >= _linkCodeErrorTimeout)
             {
                 _tcpTransport.CloseTcpClient();
                 ReleaseKeepKey(KeyType.NoAppointment);
