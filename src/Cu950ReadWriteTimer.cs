@@ -796,8 +796,7 @@ namespace ASM970.Lib.Cu950
             {
                 // Each shuttle entry is sent as a C frame with the upper-layer number and state
                 // fields attached.
-                string temp = "C" + executionList[0];
-                SendMessageToUpperLayer(temp);
+                SendMessageToUpperLayer("C" + executionList[0]);
                 executionList.RemoveAt(0);
             }
         }
@@ -1010,7 +1009,6 @@ namespace ASM970.Lib.Cu950
             // that is still showing. An empty value (-1) blanks the field.
             number = number.PadRight(20, ' ');
 
-            sb.Remove(0, sb.Length);
             sb.Append(STX);
             sb.Append("b");
             sb.Append(number);
@@ -1029,7 +1027,6 @@ namespace ASM970.Lib.Cu950
         {
             StringBuilder sb = new StringBuilder(20);
 
-            sb.Remove(0, sb.Length);
             sb.Append(STX);
             sb.Append("c");
             sb.Append("0");

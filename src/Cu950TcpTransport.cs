@@ -230,9 +230,7 @@ namespace ASM970.Lib.Cu950
                                 }
 
                                 // エンコーディングを行って文字列に変換して渡す
-                                Encoding enc = Encoding.ASCII;
-                                string strResult = enc.GetString(byteResult);
-                                return strResult;
+                                return Encoding.ASCII.GetString(byteResult);
                             }
                             break;
 
